@@ -11,7 +11,7 @@ namespace HuarayVMCore
     }
 
     /// <summary>
-    /// 日志：控制台和按日期命名的日志文件（程序目录下的 Logs 文件夹）
+    /// Writes log lines to the console and to a dated file in the Logs folder beside the program.
     /// </summary>
     public static class LogHelper
     {

@@ -14,7 +14,7 @@ namespace HuarayVMCore.Camera
     }
 
     /// <summary>
-    /// 枚举到的相机设备；Open 按序列号找到设备
+    /// An enumerated device; Open finds it by its serial number.
     /// </summary>
     public class CameraDeviceInfo
     {

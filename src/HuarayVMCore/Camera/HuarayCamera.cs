@@ -6,7 +6,7 @@ using CameraSdk;
 namespace HuarayVMCore.Camera
 {
     /// <summary>
-    /// 华睿相机封装：设备枚举、参数设置、采集线程与事件
+    /// A camera through its SDK: enumeration, features, the grab thread and its events.
     /// </summary>
     public class HuarayCamera : IDisposable
     {
@@ -139,7 +139,7 @@ namespace HuarayVMCore.Camera
         }
 
         /// <summary>
-        /// 获取一帧图像；超时返回 null
+        /// Returns the next frame, or null once the timeout has passed.
         /// </summary>
         public FrameReceivedEventArgs GetOneFrame(int timeoutMs)
         {

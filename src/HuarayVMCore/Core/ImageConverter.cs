@@ -8,7 +8,7 @@ using VM.PlatformSDKCS;
 namespace HuarayVMCore.Core
 {
     /// <summary>
-    /// 相机帧、VM 图像与 Bitmap 之间的转换
+    /// Converts camera frames and VM images to Bitmaps, and frames to VM images.
     /// </summary>
     public static class ImageConverter
     {

@@ -11,7 +11,7 @@ namespace HuarayVMCore.VisionMaster
     }
 
     /// <summary>
-    /// VisionMaster 方案的加载、图像输入、流程执行与结果读取
+    /// Loads a VisionMaster solution, feeds images to its flows, runs them and reads their results.
     /// </summary>
     public class VMBridge : IDisposable
     {
@@ -20,7 +20,7 @@ namespace HuarayVMCore.VisionMaster
         public bool IsLoaded => _solution != null;
 
         /// <summary>
-        /// 加载方案；已加载的方案被替换
+        /// Loads a solution, replacing the one that is loaded.
         /// </summary>
         public void LoadSolution(string path, string password)
         {
@@ -69,7 +69,7 @@ namespace HuarayVMCore.VisionMaster
         }
 
         /// <summary>
-        /// 获取流程输出图像；流程没有该输出时返回 null
+        /// Returns the flow's output image, or null when the flow has no output of that name.
         /// </summary>
         public ImageBaseData GetProcedureOutputImage(string flowName, string outputName)
         {
