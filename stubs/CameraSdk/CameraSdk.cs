@@ -177,7 +177,6 @@ namespace CameraSdk
                 value = null;
                 if (State() != Status.OK) return State();
                 if (name == "TriggerMode") value = _triggerOn ? "On" : "Off";
-                else if (name == "TriggerSource") value = "Software";
                 else return Status.UnknownFeature;
                 return Status.OK;
             }

@@ -73,7 +73,6 @@ namespace VM.PlatformSDKCS
 
     public class VmProcedure
     {
-        private const int Mono8 = 0x01080001;
         private readonly Dictionary<string, ImageBaseData> _outputs = new Dictionary<string, ImageBaseData>();
         private readonly int _threshold;
 
@@ -105,27 +104,11 @@ namespace VM.PlatformSDKCS
             _outputs.TryGetValue(name, out image);
             return image;
         }
-
-        internal static ImageBaseData ToMono8(ImageBaseData image)
-        {
-            if (image.PixelFormat == Mono8) return image;
-            if (image.Data.Length != image.Width * image.Height * 3)
-            {
-                throw new VmException(string.Format("无法转换为Mono8的图像格式: 0x{0:X8}", image.PixelFormat));
-            }
-
-            // B, G, R bytes to grey.
-            var grey = new byte[image.Width * image.Height];
-            for (int i = 0; i < grey.Length; i++)
-            {
-                grey[i] = (byte)((image.Data[3 * i] * 114 + image.Data[3 * i + 1] * 587 + image.Data[3 * i + 2] * 299) / 1000);
-            }
-            return new ImageBaseData { Data = grey, Width = image.Width, Height = image.Height, PixelFormat = Mono8 };
-        }
     }
 
     public class ImageSourceModule
     {
+        private const int Mono8 = 0x01080001;
         private bool _sdkInput;
         private bool _outMono8;
 
@@ -147,7 +130,24 @@ namespace VM.PlatformSDKCS
         public void SetImageData(ImageBaseData image)
         {
             if (!_sdkInput) throw new VmException("图像源未设置为SDK输入: " + Name);
-            Image = _outMono8 ? VmProcedure.ToMono8(image) : image;
+            Image = _outMono8 ? ToMono8(image) : image;
+        }
+
+        private static ImageBaseData ToMono8(ImageBaseData image)
+        {
+            if (image.PixelFormat == Mono8) return image;
+            if (image.Data.Length != image.Width * image.Height * 3)
+            {
+                throw new VmException(string.Format("无法转换为Mono8的图像格式: 0x{0:X8}", image.PixelFormat));
+            }
+
+            // B, G, R bytes to grey.
+            var grey = new byte[image.Width * image.Height];
+            for (int i = 0; i < grey.Length; i++)
+            {
+                grey[i] = (byte)((image.Data[3 * i] * 114 + image.Data[3 * i + 1] * 587 + image.Data[3 * i + 2] * 299) / 1000);
+            }
+            return new ImageBaseData { Data = grey, Width = image.Width, Height = image.Height, PixelFormat = Mono8 };
         }
     }
 }
