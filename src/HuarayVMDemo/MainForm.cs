@@ -842,14 +842,21 @@ namespace HuarayVMDemo.Forms
 
         private void button1_Click(object sender, EventArgs e)
         {
-            _camera.SetTriggerMode(TriggerMode.On, TriggerSource.Software);
+            try
+            {
+                _camera.SetTriggerMode(TriggerMode.On, TriggerSource.Software);
 
-            _camera.SetBufferCount(30);
-            _camera.StartGrabbing();
-            // Waits 500 ms on the UI thread before the single soft trigger, so the window does not
-            // respond during that time.
-            Thread.Sleep(500); // 给相机时间准备
-            _camera.TriggerSoftware();
+                _camera.SetBufferCount(30);
+                _camera.StartGrabbing();
+                // Waits 500 ms on the UI thread before the single soft trigger, so the window does
+                // not respond during that time.
+                Thread.Sleep(500); // 给相机时间准备
+                _camera.TriggerSoftware();
+            }
+            catch (Exception ex)
+            {
+                AppendLog("开始采集失败: " + ex.Message);
+            }
         }
 
         #endregion

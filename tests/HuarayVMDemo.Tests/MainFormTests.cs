@@ -135,10 +135,13 @@ namespace HuarayVMDemo.Tests
         }
 
         [Fact]
-        public void Button1_ShowsOneFrame()
+        public void Button1_ShowsOneFrame_AndLogsItsFailureBeforeConnecting()
         {
             using (var d = new FormDriver())
             {
+                d.Click("button1");
+                Assert.Contains("开始采集失败: 相机未打开", d.Log);
+
                 d.Connect(0);
                 int frames = 0;
                 d.Get<HuarayCamera>("_camera").FrameReceived += (s, e) => frames++;
