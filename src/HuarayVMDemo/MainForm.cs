@@ -354,14 +354,16 @@ namespace HuarayVMDemo.Forms
             try
             {
                 // The mode is sent again so that a selection made while the camera was closed
-                // still takes effect.
+                // still takes effect, and the soft trigger button follows it.
                 if (cmbTriggerMode.SelectedIndex == 0)
                 {
                     _camera.SetTriggerMode(TriggerMode.Off, TriggerSource.Software);
+                    btnSoftwareTrigger.Enabled = false;
                 }
                 else
                 {
                     _camera.SetTriggerMode(TriggerMode.On, TriggerSource.Software);
+                    btnSoftwareTrigger.Enabled = true;
                 }
 
                 // The buffer count is set before StartGrabbing, while the stream is stopped.

@@ -113,11 +113,14 @@ namespace HuarayVMDemo.Tests
             }
         }
 
-        [Fact]
-        public void SoftTrigger_GivesOneFramePerClick()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void SoftTrigger_GivesOneFramePerClick(bool chosenBeforeConnecting)
         {
             using (var d = new FormDriver())
             {
+                if (chosenBeforeConnecting) d.Get<ComboBox>("cmbTriggerMode").SelectedIndex = 1;
                 d.Connect(0);
                 int frames = 0;
                 d.Get<HuarayCamera>("_camera").FrameReceived += (s, e) => frames++;
