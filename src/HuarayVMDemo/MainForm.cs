@@ -20,6 +20,8 @@ namespace HuarayVMDemo.Forms
         private List<CameraDeviceInfo> _deviceList;
         private Thread _continuousThread;
         private bool _isContinuousRunning = false;
+        private string _continuousFlowName;
+        private string _continuousImageSourceName;
         private readonly object _uiLock = new object();
         private System.ComponentModel.IContainer components = null;
 
@@ -137,34 +139,39 @@ namespace HuarayVMDemo.Forms
             }
 
             // 2. 如果 VM 方案已加载且正在运行，执行检测
-            if (_isContinuousRunning && _vmBridge.IsLoaded)
+            // The lock keeps btnUnloadSolution_Click from unloading the solution while a frame is
+            // being inspected here.
+            lock (_uiLock)
             {
-                try
+                if (_isContinuousRunning && _vmBridge.IsLoaded)
                 {
-                    VM.PlatformSDKCS.ImageBaseData imageData = Core.ImageConverter.ToImageBaseData(e);
-
-                    // 设置图像并执行流程
-                    _vmBridge.SetImageData(txtFlowName.Text, txtImageSourceName.Text, imageData);
-                    _vmBridge.RunProcedure(txtFlowName.Text);
-
-                    // 获取检测结果图像（如果方案配置了图像输出）
-                    var resultImage = _vmBridge.GetProcedureOutputImage(txtFlowName.Text, "ImageData");
-                    if (resultImage != null)
+                    try
                     {
-                        // 转换为 Bitmap 显示
-                        Bitmap resultBmp = ImageBaseDataToBitmap(resultImage);
-                        UpdatePictureBox(picVMResultView, resultBmp);
-                    }
+                        VM.PlatformSDKCS.ImageBaseData imageData = Core.ImageConverter.ToImageBaseData(e);
 
-                    UpdateStatusLabel(lblRunStatus, "检测完成 - 帧#" + e.FrameNumber);
-                }
-                catch (VMBridgeException vmEx)
-                {
-                    AppendLog("VM检测异常: " + vmEx.Message);
-                }
-                catch (Exception ex)
-                {
-                    AppendLog("图像处理异常: " + ex.Message);
+                        // 设置图像并执行流程
+                        _vmBridge.SetImageData(_continuousFlowName, _continuousImageSourceName, imageData);
+                        _vmBridge.RunProcedure(_continuousFlowName);
+
+                        // 获取检测结果图像（如果方案配置了图像输出）
+                        var resultImage = _vmBridge.GetProcedureOutputImage(_continuousFlowName, "ImageData");
+                        if (resultImage != null)
+                        {
+                            // 转换为 Bitmap 显示
+                            Bitmap resultBmp = ImageBaseDataToBitmap(resultImage);
+                            UpdatePictureBox(picVMResultView, resultBmp);
+                        }
+
+                        UpdateStatusLabel(lblRunStatus, "检测完成 - 帧#" + e.FrameNumber);
+                    }
+                    catch (VMBridgeException vmEx)
+                    {
+                        AppendLog("VM检测异常: " + vmEx.Message);
+                    }
+                    catch (Exception ex)
+                    {
+                        AppendLog("图像处理异常: " + ex.Message);
+                    }
                 }
             }
         }
@@ -442,7 +449,7 @@ namespace HuarayVMDemo.Forms
                 AppendLog("正在加载VM方案: " + txtSolutionPath.Text);
                 // The image source is switched to SDK input once, at load time. Changing the flow
                 // or source name afterwards does not rebind it, but later SetImageData calls do
-                // use the new names.
+                // use the new names (continuous detection from its next start).
                 _vmBridge.LoadSolution(txtSolutionPath.Text, "");
 
                 // 设置图像输入为SDK模式（接收我们通过SDK传入的图像）
@@ -479,11 +486,15 @@ namespace HuarayVMDemo.Forms
                 if (_isContinuousRunning)
                 {
                     // Continuous detection stops before unloading, so frame callbacks stop sending
-                    // images to the solution being removed.
+                    // images to the solution being removed. The lock waits for a frame that is
+                    // still being inspected.
                     StopContinuousRun();
                 }
 
-                _vmBridge.UnloadSolution();
+                lock (_uiLock)
+                {
+                    _vmBridge.UnloadSolution();
+                }
                 AppendLog("VM方案已卸载");
 
                 btnLoadSolution.Enabled = true;
@@ -594,6 +605,11 @@ namespace HuarayVMDemo.Forms
 
             // Repeated clicks are ignored while running, so grabbing is not started twice.
             if (_isContinuousRunning) return;
+
+            // Frame callbacks run on the camera thread and must not read the text boxes, so the
+            // names are taken here, on the UI thread, for the whole run.
+            _continuousFlowName = txtFlowName.Text;
+            _continuousImageSourceName = txtImageSourceName.Text;
 
             // The flag is set before grabbing starts so the first frames are already inspected. It
             // is reset below if the start fails.
