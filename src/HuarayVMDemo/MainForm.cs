@@ -265,6 +265,8 @@ namespace HuarayVMDemo.Forms
             {
                 AppendLog("连接相机失败: " + ex.Message);
                 LogHelper.LogError("连接相机失败", ex);
+                // A camera that opened but whose parameters could not be read does not stay open.
+                _camera.Close();
             }
         }
 
