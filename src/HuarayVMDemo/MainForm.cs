@@ -48,7 +48,7 @@ namespace HuarayVMDemo.Forms
         private Button btnStartGrabbing;
         private Button btnStopGrabbing;
         private Button btnSoftwareTrigger;
-        private Button button1;
+        private Button btnGrabOneFrame;
 
         private CheckBox chkContinuousDisplay;
 
@@ -860,7 +860,7 @@ namespace HuarayVMDemo.Forms
             }
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void btnGrabOneFrame_Click(object sender, EventArgs e)
         {
             try
             {
@@ -932,7 +932,7 @@ namespace HuarayVMDemo.Forms
             this.chkAutoScroll = new CheckBox();
             this.statusStrip = new StatusStrip();
             this.tsslStatus = new ToolStripStatusLabel();
-            this.button1 = new Button();
+            this.btnGrabOneFrame = new Button();
             this.tabControlMain.SuspendLayout();
             this.tabCamera.SuspendLayout();
             this.grpCameraConnection.SuspendLayout();
@@ -1113,7 +1113,7 @@ namespace HuarayVMDemo.Forms
             //
             // grpAcquisition
             //
-            this.grpAcquisition.Controls.Add(this.button1);
+            this.grpAcquisition.Controls.Add(this.btnGrabOneFrame);
             this.grpAcquisition.Controls.Add(this.cmbTriggerMode);
             this.grpAcquisition.Controls.Add(this.lblTriggerMode);
             this.grpAcquisition.Controls.Add(this.btnStartGrabbing);
@@ -1493,16 +1493,16 @@ namespace HuarayVMDemo.Forms
             this.tsslStatus.Size = new Size(39, 20);
             this.tsslStatus.Text = "就绪";
             //
-            // button1
+            // btnGrabOneFrame
             //
-            this.button1.Location = new Point(288, 21);
-            this.button1.Margin = new Padding(4);
-            this.button1.Name = "button1";
-            this.button1.Size = new Size(125, 35);
-            this.button1.TabIndex = 6;
-            this.button1.Text = "开始采集";
-            this.button1.UseVisualStyleBackColor = true;
-            this.button1.Click += new EventHandler(this.button1_Click);
+            this.btnGrabOneFrame.Location = new Point(288, 21);
+            this.btnGrabOneFrame.Margin = new Padding(4);
+            this.btnGrabOneFrame.Name = "btnGrabOneFrame";
+            this.btnGrabOneFrame.Size = new Size(125, 35);
+            this.btnGrabOneFrame.TabIndex = 6;
+            this.btnGrabOneFrame.Text = "开始采集";
+            this.btnGrabOneFrame.UseVisualStyleBackColor = true;
+            this.btnGrabOneFrame.Click += new EventHandler(this.btnGrabOneFrame_Click);
             //
             // MainForm
             //

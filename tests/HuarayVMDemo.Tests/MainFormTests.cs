@@ -138,17 +138,17 @@ namespace HuarayVMDemo.Tests
         }
 
         [Fact]
-        public void Button1_ShowsOneFrame_AndLogsItsFailureBeforeConnecting()
+        public void GrabOneFrame_ShowsOneFrame_AndLogsItsFailureBeforeConnecting()
         {
             using (var d = new FormDriver())
             {
-                d.Click("button1");
+                d.Click("btnGrabOneFrame");
                 Assert.Contains("开始采集失败: 相机未打开", d.Log);
 
                 d.Connect(0);
                 int frames = 0;
                 d.Get<HuarayCamera>("_camera").FrameReceived += (s, e) => frames++;
-                d.Click("button1");
+                d.Click("btnGrabOneFrame");
                 Assert.True(d.WaitFor(() => d.Get<PictureBox>("picCameraView").Image != null));
                 d.Pump(400);
                 Assert.Equal(1, frames);
