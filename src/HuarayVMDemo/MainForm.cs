@@ -828,7 +828,6 @@ namespace HuarayVMDemo.Forms
             if (imageData == null) return null;
 
             // 根据 PixelFormat 进行转换
-            // Mono8 = 0x01080001
 
             Type imgType = imageData.GetType();
             var dataProp = imgType.GetProperty("Data");
@@ -848,9 +847,8 @@ namespace HuarayVMDemo.Forms
 
             if (data == null || width <= 0 || height <= 0) return null;
 
-            // Only these two format codes are treated as Mono8. Every other format goes to the
-            // BGR8 path.
-            if (format == 0x01080001 || format == 17301505) // Mono8
+            // Only Mono8 takes the Mono8 path. Every other format goes to the BGR8 path.
+            if (format == Core.ImageConverter.PixelFormatMono8)
             {
                 return Core.ImageConverter.Mono8ToBitmap(data, width, height);
             }
